@@ -68,7 +68,7 @@ Console.WriteLine("1. Start: node states, then the load");
 Engine.Frame();
 Console.WriteLine($"  states: {States()}");
 
-Console.WriteLine("2. Click rule: the selected item must be a Key");
+Console.WriteLine("2. Click rule: a click is let through, and saved, only with a Key selected");
 Click(nodes[1]);
 manager.selectOBJ = Make("Stone", true);
 Click(nodes[1]);
@@ -124,10 +124,6 @@ void Click(GameObject node)
 {
     Console.WriteLine($"  click {node.name}");
     ExecuteEvents.Execute(node, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-    if (returnImage.raycastTarget)
-    {
-        Console.WriteLine("  refused");
-    }
     SpinWait.SpinUntil(() => returnImage.raycastTarget);
 }
 
