@@ -15,8 +15,6 @@ using Xunit;
 
 public class MiniGameTests : IDisposable
 {
-    public static readonly List<string> Log = new List<string>();
-
     readonly List<GameObject> made = new List<GameObject>();
     readonly GameObject game;
     readonly GameObject[] nodes;
@@ -25,7 +23,7 @@ public class MiniGameTests : IDisposable
 
     public MiniGameTests()
     {
-        lock (Log) Log.Clear();
+        Log.Clear();
         game = Make("Game", false);
         nodes = new[] { Make("A"), Make("B"), Make("C") };
         lockImage = Make("Return").AddComponent<Image>();
@@ -36,16 +34,6 @@ public class MiniGameTests : IDisposable
 
     // Later frames must not run this test's objects.
     public void Dispose() => made.ForEach(UnityEngine.Object.Destroy);
-
-    public static void Note(string line)
-    {
-        lock (Log) Log.Add(line);
-    }
-
-    static string[] Logged()
-    {
-        lock (Log) return Log.ToArray();
-    }
 
     GameObject Make(string name, bool active = true)
     {
@@ -58,7 +46,7 @@ public class MiniGameTests : IDisposable
     GameObject Button(string name)
     {
         var entry = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
-        entry.callback.AddListener(e => Note(name));
+        entry.callback.AddListener(e => Log.Add(name));
         var button = Make(name, false);
         button.AddComponent<EventTrigger>().triggers.Add(entry);
         return button;
@@ -89,7 +77,7 @@ public class MiniGameTests : IDisposable
         game.AddComponent<Store>();
         game.SetActive(true);
         Click(nodes[0]);
-        var log = Logged().ToList();
+        var log = Log.Lines().ToList();
         Assert.Equal(6, log.Count);
         Assert.True(log.IndexOf("click B") < log.IndexOf("done A"));
         Assert.True(log.IndexOf("done A") < log.IndexOf("save A"));
@@ -107,7 +95,7 @@ public class MiniGameTests : IDisposable
         Click(nodes[0]);
         second.Result = true;
         Click(nodes[1]);
-        Assert.Equal(new[] { "save B" }, Logged());
+        Assert.Equal(new[] { "save B" }, Log.Lines());
     }
 
     [Fact]
@@ -122,7 +110,7 @@ public class MiniGameTests : IDisposable
         Click(nodes[1]);
         manager.selectOBJ = Make("Key");
         Click(nodes[2]);
-        Assert.Equal(new[] { "save C" }, Logged());
+        Assert.Equal(new[] { "save C" }, Log.Lines());
     }
 
     [Fact]
@@ -136,7 +124,7 @@ public class MiniGameTests : IDisposable
         Engine.Set(controller, "ParentControllers", new[] { parentGO.GetComponent<MiniGameController>() });
         game.AddComponent<Finish>();
         Complete();
-        Assert.Equal(new[] { "Parent complete", "Game complete" }, Logged());
+        Assert.Equal(new[] { "Parent complete", "Game complete" }, Log.Lines());
     }
 
     [Fact]
@@ -159,10 +147,10 @@ public class MiniGameTests : IDisposable
         game.AddComponent<Finish>();
         game.SetActive(true);
         Engine.Frame();
-        Assert.Empty(Logged());
+        Assert.Empty(Log.Lines());
         check.Result = true;
         Engine.Frame();
-        Assert.Equal(new[] { "Game complete" }, Logged());
+        Assert.Equal(new[] { "Game complete" }, Log.Lines());
     }
 
     [Fact]
@@ -175,7 +163,7 @@ public class MiniGameTests : IDisposable
         Send(nodes[1]);
         Click(nodes[0]);
         Click(nodes[2]);
-        Assert.Equal(new[] { "click B", "done B" }, Logged());
+        Assert.Equal(new[] { "click B", "done B" }, Log.Lines());
     }
 
     [Fact]
@@ -205,7 +193,7 @@ public class MiniGameTests : IDisposable
         Engine.Frame();
         game.SetActive(false);
         game.SetActive(true);
-        Assert.Equal(new[] { "OnStart", "load", "OnDisable", "OnEnable" }, Logged());
+        Assert.Equal(new[] { "OnStart", "load", "OnDisable", "OnEnable" }, Log.Lines());
     }
 
     [Fact]
@@ -215,7 +203,7 @@ public class MiniGameTests : IDisposable
         game.AddComponent<NodeState>();
         game.SetActive(true);
         Engine.Frame();
-        Assert.Equal(new[] { "A=3", "B=1", "C=2" }, Logged());
+        Assert.Equal(new[] { "A=3", "B=1", "C=2" }, Log.Lines());
     }
 
     [Fact]
@@ -227,7 +215,7 @@ public class MiniGameTests : IDisposable
         game.AddComponent<Store>();
         game.SetActive(true);
         nodes.ToList().ForEach(Click);
-        Assert.Equal(new[] { "save A", "swap A B", "swap A B", "save B", "save C" }, Logged());
+        Assert.Equal(new[] { "save A", "swap A B", "swap A B", "save B", "save C" }, Log.Lines());
     }
 
     [Fact]
@@ -265,7 +253,7 @@ public class MiniGameTests : IDisposable
         Engine.Set(clickButton, "clickDelay", 20);
         Engine.Set(clickButton, "clickButton", Button("Next"));
         Complete();
-        Assert.Equal(new[] { "Next" }, Logged());
+        Assert.Equal(new[] { "Next" }, Log.Lines());
     }
 
     [Fact]
@@ -274,13 +262,13 @@ public class MiniGameTests : IDisposable
         var dialog = Make("Dialog").AddComponent<AutoClick>();
         Engine.Set(dialog, "clickButton", Button("OK"));
         dialog.Close();
-        Assert.True(SpinWait.SpinUntil(() => Logged().Contains("OK"), 5000));
+        Assert.True(SpinWait.SpinUntil(() => Log.Lines().Contains("OK"), 5000));
         var popup = Make("Popup", false);
         var autoClick = popup.AddComponent<AutoClick>();
         Engine.Set(autoClick, "clickButton", Button("Continue"));
         Engine.Set(autoClick, "fireOnEnable", true);
         popup.SetActive(true);
-        Assert.True(SpinWait.SpinUntil(() => Logged().Contains("Continue"), 5000));
+        Assert.True(SpinWait.SpinUntil(() => Log.Lines().Contains("Continue"), 5000));
     }
 
     [Fact]
@@ -313,6 +301,27 @@ public class MiniGameTests : IDisposable
     }
 }
 
+// What the game's rules did, in order; clicks may finish on other threads.
+static class Log
+{
+    static readonly List<string> lines = new List<string>();
+
+    public static void Add(string line)
+    {
+        lock (lines) lines.Add(line);
+    }
+
+    public static string[] Lines()
+    {
+        lock (lines) return lines.ToArray();
+    }
+
+    public static void Clear()
+    {
+        lock (lines) lines.Clear();
+    }
+}
+
 class Rule : MiniGameClickCheck
 {
     public bool Result = true;
@@ -331,7 +340,7 @@ class Finish : MiniGameCompleteAction
 {
     public override Task OnComplete()
     {
-        MiniGameTests.Note(name + " complete");
+        Log.Add(name + " complete");
         return Task.CompletedTask;
     }
 }
@@ -340,27 +349,27 @@ class SlowClick : MiniGameNodeClick
 {
     public override async Task NodeClick(GameObject clickedGO)
     {
-        MiniGameTests.Note("click " + clickedGO.name);
+        Log.Add("click " + clickedGO.name);
         await Task.Delay(50);
-        MiniGameTests.Note("done " + clickedGO.name);
+        Log.Add("done " + clickedGO.name);
     }
 }
 
 class Store : MiniGameSQLOperation
 {
-    public override void Load() => MiniGameTests.Note("load");
+    public override void Load() => Log.Add("load");
 
-    public override void Save(GameObject go) => MiniGameTests.Note("save " + go.name);
+    public override void Save(GameObject go) => Log.Add("save " + go.name);
 }
 
 class Step : MiniGameSetUp
 {
-    public override void SetUp() => MiniGameTests.Note(SetUpType.ToString());
+    public override void SetUp() => Log.Add(SetUpType.ToString());
 }
 
 class NodeState : MiniGameSetUpNodeState
 {
-    public override void StateSetUp(GameObject go, int state) => MiniGameTests.Note($"{go.name}={state}");
+    public override void StateSetUp(GameObject go, int state) => Log.Add($"{go.name}={state}");
 }
 
 class Swapper : MiniGameSwapBehavior
@@ -368,6 +377,6 @@ class Swapper : MiniGameSwapBehavior
     public override async Task Swap(GameObject go1, GameObject go2)
     {
         await Task.Delay(20);
-        MiniGameTests.Note($"swap {go1.name} {go2.name}");
+        Log.Add($"swap {go1.name} {go2.name}");
     }
 }
