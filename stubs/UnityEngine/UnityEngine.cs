@@ -79,18 +79,20 @@ namespace UnityEngine
             {
                 return;
             }
-            var wasActive = transform.GetComponentsInChildren<MonoBehaviour>(false);
-            activeSelf = value;
-            foreach (var behaviour in value ? transform.GetComponentsInChildren<MonoBehaviour>(false) : wasActive)
+            if (value)
             {
-                if (value)
+                activeSelf = true;
+                foreach (var behaviour in transform.GetComponentsInChildren<MonoBehaviour>(false))
                 {
                     behaviour.Enable();
                 }
-                else
-                {
-                    behaviour.Call("OnDisable");
-                }
+                return;
+            }
+            var wasActive = transform.GetComponentsInChildren<MonoBehaviour>(false);
+            activeSelf = false;
+            foreach (var behaviour in wasActive)
+            {
+                behaviour.Call("OnDisable");
             }
         }
     }
