@@ -2,7 +2,8 @@
  * Drives one mini-game: Awake gives every node a pointer-click trigger, and a click that passes
  * the pause, lock and click checks runs all click behaviours on the node and its group at once,
  * saves each clicked object, then runs the completion check. That check first re-checks each
- * parent controller, then, if complete, starts all completion actions and optionally pauses.
+ * parent controller, then, if complete and not paused, starts all completion actions and optionally
+ * pauses.
  * Setup, load, save, click rules and completion rules come from sibling components that subscribe
  * in their own Awake, before Start fires setup and load. The Image on ReturnButton doubles as a
  * lock while a click is processed.
@@ -44,7 +45,7 @@ public class MiniGameController : MonoBehaviour
     public int MaxClickOrderCount;
     /// <summary>
     /// Set when the game completes with PauseOnComplete; nothing in this class clears it, so every
-    /// later node click is then ignored.
+    /// later node click is then ignored and the completion actions do not run again.
     /// </summary>
     bool Pause;
     [Space(10f)]
@@ -127,13 +128,15 @@ public class MiniGameController : MonoBehaviour
         DisableSetUpAction?.Invoke();
     }
 
-    private void Update()
+    private async void Update()
     {
-        // The returned task is not awaited, so while IsComplete holds, the completion actions
-        // start again every frame.
-        if (CompletionChecksOnUpdate == true)
+        // Holds the same lock as a click, so a check whose completion actions are still running
+        // is awaited before the next frame starts another.
+        if (CompletionChecksOnUpdate == true && ReturnButton.GetComponent<Image>().raycastTarget == true)
         {
-            CheckCompletion();
+            ReturnButton.GetComponent<Image>().raycastTarget = false;
+            await CheckCompletion();
+            ReturnButton.GetComponent<Image>().raycastTarget = true;
         }
     }
 
@@ -213,7 +216,8 @@ public class MiniGameController : MonoBehaviour
             ToDos.Add(ParentController.CheckCompletion());
         }
 
-        if (IsComplete)
+        // Once paused, the completion actions are not started again.
+        if (IsComplete && !Pause)
         {
             //完成事件
             if (CompleteAction != null)
