@@ -140,17 +140,26 @@ public class MiniGameTests : IDisposable
     }
 
     [Fact]
-    public void CompletionChecksOnUpdateChecksEveryFrame()
+    public void CompletionChecksOnUpdateChecksEveryFrameButAwaitsTheActionsAndStopsWhenPaused()
     {
         controller.CompletionChecksOnUpdate = true;
         var check = game.AddComponent<Done>();
-        game.AddComponent<Finish>();
+        var clickButton = game.AddComponent<MiniGameCompleteClickButton>();
+        Engine.Set(clickButton, "clickDelay", 100);
+        Engine.Set(clickButton, "clickButton", Button("Next"));
         game.SetActive(true);
         Engine.Frame();
-        Assert.Empty(Log.Lines());
         check.Result = true;
         Engine.Frame();
-        Assert.Equal(new[] { "Game complete" }, Log.Lines());
+        Engine.Frame();
+        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Assert.Equal(new[] { "Next" }, Log.Lines());
+        controller.PauseOnComplete = true;
+        Engine.Frame();
+        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Engine.Frame();
+        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Assert.Equal(new[] { "Next", "Next" }, Log.Lines());
     }
 
     [Fact]
