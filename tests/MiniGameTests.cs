@@ -149,6 +149,8 @@ public class MiniGameTests : IDisposable
         Engine.Set(clickButton, "clickButton", Button("Next"));
         game.SetActive(true);
         Engine.Frame();
+        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Assert.Empty(Log.Lines());
         check.Result = true;
         Engine.Frame();
         Engine.Frame();
