@@ -11,7 +11,7 @@ public class MiniGameSelectedItemClickCheck : MiniGameClickCheck
 
     public override bool Check(GameObject go)
     {
-        if (gameSceneManager.instance.GetSelectOBJ() && ItemNames.ToList().Contains(gameSceneManager.instance.GetSelectOBJ().name))
+        if (gameSceneManager.instance.GetSelectOBJ() && ItemNames.Contains(gameSceneManager.instance.GetSelectOBJ().name))
         {
             return true;
         }
