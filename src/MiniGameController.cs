@@ -189,9 +189,9 @@ public class MiniGameController : MonoBehaviour
             // Each handler is called on its own through the invocation list, because invoking the
             // multicast delegate directly would return only the last handler's task and the rest
             // could not be awaited.
-            foreach (Func<GameObject, Task> check in ClickAction.GetInvocationList())
+            foreach (Func<GameObject, Task> action in ClickAction.GetInvocationList())
             {
-                ToDos.Add(check(go));
+                ToDos.Add(action(go));
             }
         }
         // Saving waits until all click behaviours for this object finish, so the saved state is
@@ -222,9 +222,9 @@ public class MiniGameController : MonoBehaviour
             //完成事件
             if (CompleteAction != null)
             {
-                foreach (Func<Task> check in CompleteAction.GetInvocationList())
+                foreach (Func<Task> action in CompleteAction.GetInvocationList())
                 {
-                    ToDos.Add(check());
+                    ToDos.Add(action());
                 }
             }
 
