@@ -62,6 +62,13 @@ public class MiniGameTests : IDisposable
         Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
     }
 
+    // Runs one frame and waits until the controller has finished that frame's completion check.
+    void Frame()
+    {
+        Engine.Frame();
+        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+    }
+
     void Complete()
     {
         game.AddComponent<Done>().Result = true;
@@ -148,19 +155,15 @@ public class MiniGameTests : IDisposable
         Engine.Set(clickButton, "clickDelay", 100);
         Engine.Set(clickButton, "clickButton", Button("Next"));
         game.SetActive(true);
-        Engine.Frame();
-        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Frame();
         Assert.Empty(Log.Lines());
         check.Result = true;
         Engine.Frame();
-        Engine.Frame();
-        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Frame();
         Assert.Equal(new[] { "Next" }, Log.Lines());
         controller.PauseOnComplete = true;
-        Engine.Frame();
-        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
-        Engine.Frame();
-        Assert.True(SpinWait.SpinUntil(() => lockImage.raycastTarget, 5000));
+        Frame();
+        Frame();
         Assert.Equal(new[] { "Next", "Next" }, Log.Lines());
     }
 
